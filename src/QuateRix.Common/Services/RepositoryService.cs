@@ -1,0 +1,6 @@
+namespace QuateRix.Common.Services
+{
+    public class RepositoryService : IRepositoryService
+    {
+    }
+}
