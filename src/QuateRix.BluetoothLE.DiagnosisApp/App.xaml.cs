@@ -2,6 +2,7 @@ using QuateRix.BluetoothLE.Verasense.Models;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Threading;
+using Unity;
 
 namespace QuateRix.BluetoothLE.DiagnosisApp
 {

@@ -7,7 +7,6 @@ using LiveCharts.Configurations;
 using LiveCharts.Wpf;
 using QuateRix.BluetoothLE.Verasense;
 using QuateRix.BluetoothLE.Verasense.Models;
-using QuateRix.Common.CustomEventArgs;
 using QuateRix.Common.Models;
 using QuateRix.Common.Services;
 using QuateRix.Common.UI.ViewModels;

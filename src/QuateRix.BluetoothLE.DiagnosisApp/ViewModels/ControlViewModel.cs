@@ -4,8 +4,6 @@ using System.Linq;
 using System.Windows;
 using QuateRix.BluetoothLE.Verasense;
 using QuateRix.BluetoothLE.Verasense.Models;
-using QuateRix.Common.AppConfigurations;
-using QuateRix.Common.CustomEventArgs;
 using QuateRix.Common.Models;
 using QuateRix.Common.Services;
 using Prism.Commands;

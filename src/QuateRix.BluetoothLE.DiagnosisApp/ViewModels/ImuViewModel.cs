@@ -1,7 +1,7 @@
 using LiveCharts;
 using LiveCharts.Configurations;
 using LiveCharts.Wpf;
-using Microsoft.Practices.Unity;
+using Unity;
 using QuateRix.BluetoothLE.Verasense.Models;
 using QuateRix.Common.Models;
 using QuateRix.Common.Services;

@@ -4,7 +4,6 @@ using QuateRix.BluetoothLE.Models;
 using QuateRix.BluetoothLE.Services;
 using QuateRix.BluetoothLE.Verasense.Models;
 using QuateRix.Common.Extensions;
-using QuateRix.Logging;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Interactivity.InteractionRequest;
