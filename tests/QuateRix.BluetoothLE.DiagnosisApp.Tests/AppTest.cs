@@ -40,10 +40,12 @@ namespace QuateRix.BluetoothLE.DiagnosisApp.Tests
 
         protected T Resolve<T>() => Container.Resolve<T>();
 
-        protected VerasenseDevice Connect(RadioDevice device)
+        protected ConnectResult<VerasenseDevice> Connect(RadioDevice device, int timeout)
         {
-            return Resolve<IDeviceController<VerasenseDevice>>().ConnectAsync(new BluetoothLEDeviceDisplay(device), 2000).Result.ConnectedDevice;
+            return Resolve<IDeviceController<VerasenseDevice>>().ConnectAsync(new BluetoothLEDeviceDisplay(device), timeout).Result;
         }
+
+        protected VerasenseDevice Connect(RadioDevice device) => Connect(device, 2000).ConnectedDevice;
 
         /// <summary>Runs the dispatcher until the condition holds or the time is up; returns the condition.</summary>
         protected static bool Pump(Func<bool> condition, int timeoutMilliseconds = 10000)
@@ -90,7 +92,20 @@ namespace QuateRix.BluetoothLE.DiagnosisApp.Tests
 
             public override void Post(SendOrPostCallback d, object state) => dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => d(state)));
 
-            public override void Send(SendOrPostCallback d, object state) => dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => d(state)));
+            // Mono's Dispatcher.Invoke from another thread runs the callback but never returns: wait for it here.
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                if (dispatcher.Thread == Thread.CurrentThread)
+                {
+                    d(state);
+                    return;
+                }
+                using (var done = new ManualResetEventSlim())
+                {
+                    Post(s => { try { d(s); } finally { done.Set(); } }, state);
+                    done.Wait();
+                }
+            }
         }
     }
 }
