@@ -111,10 +111,13 @@ namespace LiveCharts.Wpf
 
         public AxesCollection AxisX { get; } = new AxesCollection();
 
+        // A bound Series is null until the binding resolves.
+        private IEnumerable<LineSeries> CurrentSeries => Series ?? Enumerable.Empty<LineSeries>();
+
         private void Redraw()
         {
             // Series and axes are not in the visual tree: they bind to the chart's DataContext.
-            foreach (var element in Series.Cast<FrameworkElement>().Concat(AxisX))
+            foreach (var element in CurrentSeries.Cast<FrameworkElement>().Concat(AxisX))
             {
                 if (BindingOperations.GetBinding(element, DataContextProperty) == null)
                 {
@@ -128,7 +131,7 @@ namespace LiveCharts.Wpf
         {
             var plot = new Rect(LabelWidth, 0, Math.Max(1, ActualWidth - LabelWidth), Math.Max(1, ActualHeight - LabelHeight));
             drawingContext.DrawRectangle(Brushes.White, new Pen(Brushes.LightGray, 1), plot);
-            var lines = Series.Select(series => new { Series = series, Points = series.Points() }).ToList();
+            var lines = CurrentSeries.Select(series => new { Series = series, Points = series.Points() }).ToList();
             var points = lines.SelectMany(line => line.Points).ToList();
             var axis = AxisX.FirstOrDefault();
             var minX = double.IsNaN(axis?.MinValue ?? double.NaN) ? points.Select(p => p.X).DefaultIfEmpty(0).Min() : axis.MinValue;

@@ -68,6 +68,7 @@ namespace System.Windows.Interactivity
         public static readonly DependencyProperty SourceObjectProperty = DependencyProperty.Register(
             nameof(SourceObject), typeof(object), typeof(EventTrigger), new PropertyMetadata((d, e) => ((EventTrigger)d).HookEvent()));
 
+        private string eventName = "Loaded";
         private object source;
         private EventInfo sourceEvent;
         private Delegate handler;
@@ -79,7 +80,16 @@ namespace System.Windows.Interactivity
 
         public TriggerActionCollection Actions { get; }
 
-        public string EventName { get; set; } = "Loaded";
+        // XAML adds a trigger to its collection before it sets the trigger's attributes: hook again when they change.
+        public string EventName
+        {
+            get { return eventName; }
+            set
+            {
+                eventName = value;
+                HookEvent();
+            }
+        }
 
         public object SourceObject
         {
