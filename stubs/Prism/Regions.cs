@@ -36,12 +36,8 @@ namespace Prism.Regions
 
     public abstract class RegionAdapterBase<T> : IRegionAdapter where T : class
     {
-        protected RegionAdapterBase(IRegionBehaviorFactory regionBehaviorFactory)
-        {
-            RegionBehaviorFactory = regionBehaviorFactory;
-        }
-
-        public IRegionBehaviorFactory RegionBehaviorFactory { get; }
+        // Prism attaches region behaviours made by the factory; the app uses none.
+        protected RegionAdapterBase(IRegionBehaviorFactory regionBehaviorFactory) { }
 
         public IRegion Initialize(object regionTarget, string regionName)
         {
