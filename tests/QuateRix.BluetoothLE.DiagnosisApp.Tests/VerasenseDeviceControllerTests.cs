@@ -42,6 +42,21 @@ namespace QuateRix.BluetoothLE.DiagnosisApp.Tests
         }
 
         [Fact]
+        public void ConnectingTheSameSensorAgainPublishesEachNotificationOnce()
+        {
+            int packets = 0, linksLost = 0;
+            Events.GetEvent<SensorDataReceived>().Subscribe(args => packets++);
+            Events.GetEvent<DeviceConnectionStatusChanged>().Subscribe(args => linksLost += args.IsConnected ? 0 : 1);
+            Connect(SensorA);  // e.g. a connect that finished after its scan dialog was closed
+            Connect(SensorA);
+
+            SensorA.Notify(new byte[25], DateTimeOffset.Now);
+            SensorA.DropLink();
+            Assert.Equal(1, packets);
+            Assert.Equal(1, linksLost);
+        }
+
+        [Fact]
         public void ConnectFailsAfterTheTimeoutWhenTheDeviceIsOutOfRange()
         {
             Radio.Remove(SensorB);

@@ -31,6 +31,7 @@ namespace QuateRix.BluetoothLE.Verasense.Controllers
         public async Task<ConnectResult<VerasenseDevice>> ConnectAsync(BluetoothLEDeviceDisplay device, int timeout)
         {
             var radioDevice = device.Device;
+            radioDevice.Disconnect();  // a connect opens a new session: an earlier one ends, with its subscriptions
             if (!await Radio.Default.ConnectAsync(radioDevice, TimeSpan.FromMilliseconds(timeout)).ConfigureAwait(false))
             {
                 return new ConnectResult<VerasenseDevice> { Error = new TimeoutException($"No connection within {timeout} ms.") };
