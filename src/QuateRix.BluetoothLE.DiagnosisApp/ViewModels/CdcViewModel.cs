@@ -56,13 +56,13 @@ namespace QuateRix.BluetoothLE.DiagnosisApp.ViewModels
             }
         }
 
-        private MeasurementData _imuOffset;
+        private MeasurementData _cdcOffset;
         public MeasurementData CdcOffset
         {
-            get { return _imuOffset; }
+            get { return _cdcOffset; }
             private set
             {
-                SetProperty(ref this._imuOffset, value);
+                SetProperty(ref this._cdcOffset, value);
             }
         }
 

@@ -45,13 +45,13 @@ namespace QuateRix.BluetoothLE.DiagnosisApp.ViewModels
         }
 
         private readonly List<SensorData> calibrationData = new List<SensorData>();
-        private readonly ICalibrationController calibraionController;
+        private readonly ICalibrationController calibrationController;
         private readonly IRepositoryService repositoryService;
         private readonly IEventAggregator eventAggregator;
 
-        public ControlViewModel(ICalibrationController calibraionController, IRepositoryService repositoryService, IEventAggregator eventAggregator)
+        public ControlViewModel(ICalibrationController calibrationController, IRepositoryService repositoryService, IEventAggregator eventAggregator)
         {
-            this.calibraionController = calibraionController;
+            this.calibrationController = calibrationController;
             this.repositoryService = repositoryService;
             this.eventAggregator = eventAggregator;
 
@@ -108,7 +108,7 @@ namespace QuateRix.BluetoothLE.DiagnosisApp.ViewModels
         {
             this.IsCalibrating = false;
 
-            this.calibraionController.SaveCalibrationDataToCsv(
+            this.calibrationController.SaveCalibrationDataToCsv(
                 $"calibration_{DateTime.Now.ToString("yyyyMMdd_HHmmss")}.csv",
                 this.calibrationData.OfType<MeasurementData>());
         }
