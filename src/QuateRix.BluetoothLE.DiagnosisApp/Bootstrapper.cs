@@ -43,7 +43,6 @@ namespace QuateRix.BluetoothLE.DiagnosisApp
             {
                 var viewName = viewType.FullName;
                 viewName = viewName.Replace("Views.", "ViewModels.");
-                var viewAssemblyName = viewType.GetTypeInfo().Assembly.FullName;
                 var suffix = viewName.EndsWith("View") ? "Model" : "ViewModel";
                 var viewModelName = String.Format(CultureInfo.InvariantCulture, "{0}{1}", viewName, suffix);
                 return viewType.GetTypeInfo().Assembly.GetType(viewModelName, true);
@@ -92,7 +91,6 @@ namespace QuateRix.BluetoothLE.DiagnosisApp
         protected override void ConfigureModuleCatalog()
         {
             var type = typeof(QuateRix.BluetoothLE.DiagnosisApp.BluetoothLEModule);
-            var moduleInfo = new ModuleInfo();
             this.ModuleCatalog.AddModule(new ModuleInfo(type.Name, type.AssemblyQualifiedName));
         }
     }

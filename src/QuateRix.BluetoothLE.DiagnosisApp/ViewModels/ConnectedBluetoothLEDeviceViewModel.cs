@@ -38,7 +38,7 @@ namespace QuateRix.BluetoothLE.DiagnosisApp.ViewModels
 
         public string ConnectionStatus
         {
-            get { return ((BluetoothLEDeviceDisplay)Device)?.IsConnected == true ? "Connected" : "Disconnected"; }
+            get { return Device?.IsConnected == true ? "Connected" : "Disconnected"; }
         }
 
         public InteractionRequest<BluetoothLEDeviceScanNotification> BluetoothLEDeviceScanViewRequest { get; private set; }
@@ -79,7 +79,7 @@ namespace QuateRix.BluetoothLE.DiagnosisApp.ViewModels
 
         private bool CanExecuteDisconnect()
         {
-            return ((BluetoothLEDeviceDisplay)Device)?.IsConnected == true;
+            return Device?.IsConnected == true;
         }
 
         #endregion
