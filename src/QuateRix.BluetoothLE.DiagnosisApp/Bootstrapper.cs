@@ -68,11 +68,11 @@ namespace QuateRix.BluetoothLE.DiagnosisApp
             base.InitializeShell();
 
             var viewRegistry = Container.Resolve<IRegionViewRegistry>();
-            viewRegistry.RegisterViewWithRegion("ConnectedBluetoothLEDeviceRegion", typeof(ConnectedBluetoothLEDeviceView));
-            viewRegistry.RegisterViewWithRegion("TabRegion", typeof(DiagnosisView));
-            viewRegistry.RegisterViewWithRegion("TabRegion", typeof(ImuView));
-            viewRegistry.RegisterViewWithRegion("TabRegion", typeof(CdcView));
-            viewRegistry.RegisterViewWithRegion("ControllerRegion", typeof(ControlView));
+            viewRegistry.RegisterViewWithRegion(RegionNames.ConnectedBluetoothLEDeviceRegion, typeof(ConnectedBluetoothLEDeviceView));
+            viewRegistry.RegisterViewWithRegion(RegionNames.TabRegion, typeof(DiagnosisView));
+            viewRegistry.RegisterViewWithRegion(RegionNames.TabRegion, typeof(ImuView));
+            viewRegistry.RegisterViewWithRegion(RegionNames.TabRegion, typeof(CdcView));
+            viewRegistry.RegisterViewWithRegion(RegionNames.ControllerRegion, typeof(ControlView));
 
             Application.Current.MainWindow = (Window)Shell;
             Application.Current.MainWindow.Show();

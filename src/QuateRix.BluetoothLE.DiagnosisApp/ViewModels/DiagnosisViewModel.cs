@@ -37,8 +37,8 @@ namespace QuateRix.BluetoothLE.DiagnosisApp.ViewModels
         private void Initialize()
         {
 
-            this.regionViewRegistry.RegisterViewWithRegion("IntervalTimeChartRegion", typeof(IntervalTimeChartView));
-            this.regionViewRegistry.RegisterViewWithRegion("ReceivedDataDisplayRegion", typeof(ReceivedDataDisplayView));
+            this.regionViewRegistry.RegisterViewWithRegion(RegionNames.IntervalTimeChartRegion, typeof(IntervalTimeChartView));
+            this.regionViewRegistry.RegisterViewWithRegion(RegionNames.ReceivedDataDisplayRegion, typeof(ReceivedDataDisplayView));
         }
     }
 }
